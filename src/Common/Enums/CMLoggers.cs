@@ -1,0 +1,11 @@
+namespace CentralManagement.Common.Enums
+{
+    public enum CMLoggers
+    {
+        EnterpriseManager,
+        Diagnostics,
+        Communication,
+        LoggerConfiguration,
+        UploadFiles
+    }
+}

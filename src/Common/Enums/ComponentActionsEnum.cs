@@ -1,0 +1,9 @@
+namespace CentralManagement.Common.Enums
+{
+    public enum ComponentActionsEnum
+    {
+        Login,
+        Logout,
+        StartUp
+    }
+}

@@ -1,0 +1,11 @@
+namespace CentralManagement.Common.Enums
+{
+    public enum ComponentRolesEnum
+    {
+        RISClient,
+        RISServer,
+        EnterpriseManager,
+        IntegrationServer,
+        RisPacsIntegration
+    }
+}

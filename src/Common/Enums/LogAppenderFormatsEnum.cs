@@ -1,0 +1,7 @@
+namespace CentralManagement.Common.Enums
+{
+    public enum LogAppenderFormatsEnum
+    {
+        flat
+    }
+}

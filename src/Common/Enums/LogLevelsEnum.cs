@@ -1,0 +1,8 @@
+namespace CentralManagement.Common.Enums
+{
+    public enum LogLevelsEnum
+    {
+        Default_Level,
+        Verbose
+    }
+}
