@@ -69,6 +69,7 @@ namespace CentralManagement.Client.Tests
         public async Task PushedNotification_RaisesTheEventAndIsActedOn()
         {
             await Use(State());
+            new SpeechMagicLogsLogic().UpdateSMLogs(LogLevelsEnum.Default_Level);
             TaskCompletionSource received = new TaskCompletionSource();
             CMNotifications.CMNotificationRecieved += (notification, data) =>
             {
