@@ -2,6 +2,7 @@ using CentralManagement.Common.Enums;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Velneto.RISr2.Lib.LogWriter;
 using Velneto.RISr2.Lib.util;
@@ -16,6 +17,8 @@ namespace CentralManagement.Client
     public static class CMNotifications
     {
         public static event CMNotificationHandler CMNotificationRecieved;
+
+        private static HubConnection currentConnection;
 
         public static void FireCMNotificationRecieved(CMNotificationTypeEnum notification, Dictionary<string, object> data)
         {
@@ -34,6 +37,7 @@ namespace CentralManagement.Client
             };
 
             HubConnection Connection = new HubConnection(CentralManagementHttpClientProxy.BaseURL, querystringData);
+            Interlocked.Exchange(ref currentConnection, Connection)?.Dispose();
             Connection.Headers.Add("Authorization", AuthServerProxy.Instance.Token.TokenType + " " + AuthServerProxy.Instance.Token._AccessToken);
             IHubProxy HubProxy = Connection.CreateHubProxy("CentralManagement");
 
@@ -42,6 +46,7 @@ namespace CentralManagement.Client
             {
                 LogManager.GetCachedLogger(Common.Enums.CMLoggers.EnterpriseManager.DisplayName()).Error("Connection to EM Notifications is Close.");
                 await Task.Delay(5000);
+                if (Connection != currentConnection) return;
                 if (!Connection.Headers.ContainsKey("Authorization"))
                 {
                     Connection.Headers.Add("Authorization", AuthServerProxy.Instance.Token.TokenType + " " + AuthServerProxy.Instance.Token._AccessToken);

@@ -190,7 +190,7 @@ namespace CentralManagement.Client
                 RISServerVersion.getInstance().CommercializedVersion,
                 RISServerVersion.getInstance().InternalVersion,
                 RISServerVersion.getInstance().VersionUpgradeDate,
-                ComponentActionsEnum.StartUp,
+                action,
                 DateTime.Now,
                 RISServerVersion.getInstance().Comments,
                 SiteConfigurationsEnum.NotDR,

@@ -71,13 +71,16 @@ namespace CentralManagement.Client.Tests
             await Use(State());
             new SpeechMagicLogsLogic().UpdateSMLogs(LogLevelsEnum.Default_Level);
             TaskCompletionSource received = new TaskCompletionSource();
+            int times = 0;
             CMNotifications.CMNotificationRecieved += (notification, data) =>
             {
                 if (notification == CMNotificationTypeEnum.UPDATE_SPEECH_MAGIC_CLIENT && data["Level"].ToString() == "Verbose")
                 {
+                    Interlocked.Increment(ref times);
                     received.TrySetResult();
                 }
             };
+            Assert.True(await EMClientLogic.RegisterCMNotifications(Machine, ComponentRolesEnum.RISClient));
             Assert.True(await EMClientLogic.RegisterCMNotifications(Machine, ComponentRolesEnum.RISClient));
 
             await EMStandIn.Client.PostAsync("push/UPDATE_SPEECH_MAGIC_CLIENT", new StringContent("{\"Level\":\"NoLevel\"}"));
@@ -85,6 +88,7 @@ namespace CentralManagement.Client.Tests
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(5000)));
             await Task.Delay(200);
             Assert.Contains("Verbose", SpeechMagicLevel);
+            Assert.Equal(1, times);
         }
 
         [Fact]

@@ -84,7 +84,8 @@ app.MapGet("/signalr/connect", async (HttpContext context, string connectionToke
     }
 });
 app.MapGet("/signalr/start", () => Results.Text("{\"Response\":\"started\"}", "application/json"));
-app.MapPost("/signalr/abort", () => Results.Ok());
+app.MapPost("/signalr/abort", (string connectionToken) =>
+    connections.TryGetValue(connectionToken, out var connection) && connection.Messages.Writer.TryComplete());
 app.MapPost("/push/{type}", async (string type, HttpRequest request) =>
 {
     JsonNode data = await JsonNode.ParseAsync(request.Body);
