@@ -42,8 +42,7 @@ namespace CentralManagement.Client
                 {
                     CentralManagementHttpClientProxy.Configure(EMUrl);
                 }
-                var dbTime = await CentralManagementHttpClientProxy.Instance.GetDBTimeAndZone();
-                return dbTime;
+                return await CentralManagementHttpClientProxy.Instance.GetDBTimeAndZone();
             }
             catch (Exception e)
             {
@@ -153,8 +152,8 @@ namespace CentralManagement.Client
                     DateTime.Now,
                     RISClientVersion.getInstance().Comments,
                     userRoleName,
-                    action == ComponentActionsEnum.Login ? (DateTime?)DateTime.Now : null,
-                    action == ComponentActionsEnum.Logout ? (DateTime?)DateTime.Now : null,
+                    action == ComponentActionsEnum.Login ? DateTime.Now : null,
+                    action == ComponentActionsEnum.Logout ? DateTime.Now : null,
                     //Installer version
                     RISClientVersion.getInstance().InstallerVersion,
                     // Win Version

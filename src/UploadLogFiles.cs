@@ -28,8 +28,7 @@ namespace CentralManagement.Client
                 // missing, the method returns without uploading or saving anything.
                 if (cmObj != null && uploadComponent != null)
                 {
-                    string initUrl = "http://";
-                    uploadComponent = await new UploadLogFilesLogic().UploadEpisodeLogFiles(cmObj, uploadComponent, initUrl);
+                    uploadComponent = await new UploadLogFilesLogic().UploadEpisodeLogFiles(cmObj, uploadComponent, "http://");
                     // A null result from the upload logic leaves the stored upload settings
                     // unchanged.
                     if (uploadComponent != null)
